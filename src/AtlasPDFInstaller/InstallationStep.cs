@@ -1,0 +1,9 @@
+namespace AtlasPDFInstaller;
+
+public enum InstallationStep
+{
+    Welcome,
+    Location,
+    Installing,
+    Finished
+}

@@ -1,0 +1,8 @@
+namespace AtlasPDFInstaller;
+
+public enum StepState
+{
+    Completed,
+    Active,
+    Future
+}
