@@ -23,7 +23,7 @@ public partial class App : Application
                     break;
                 }
             }
-            Services.InstallerService.UninstallAsync(installDir).GetAwaiter().GetResult();
+            Task.Run(() => Services.InstallerService.UninstallAsync(installDir)).GetAwaiter().GetResult();
             Shutdown();
             return;
         }

@@ -52,5 +52,9 @@ public partial class LocationPage : Page
     }
 
     private void BackButton_Click(object sender, RoutedEventArgs e) => ViewModel.BackCommand.Execute(null);
-    private void NextButton_Click(object sender, RoutedEventArgs e) => ViewModel.NextCommand.Execute(null);
+    private void NextButton_Click(object sender, RoutedEventArgs e)
+    {
+        if (ViewModel.NextCommand.CanExecute(null))
+            ViewModel.NextCommand.Execute(null);
+    }
 }
