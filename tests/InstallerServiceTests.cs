@@ -17,12 +17,12 @@ public sealed class InstallerServiceTests : IDisposable
 
     public void Dispose() => Directory.Delete(_root, recursive: true);
 
-    private string MakeSource(bool withApp = true)
+    private string MakeSource()
     {
         var source = Path.Combine(_root, "source");
         Directory.CreateDirectory(Path.Combine(source, "resources"));
         File.WriteAllText(Path.Combine(source, "resources", "app.asar"), "app");
-        if (withApp) File.WriteAllText(Path.Combine(source, "Atlas PDF Reader.exe"), "exe");
+        File.WriteAllText(Path.Combine(source, "Atlas PDF Reader.exe"), "exe");
         return source;
     }
 
@@ -82,10 +82,13 @@ public sealed class InstallerServiceTests : IDisposable
     [Fact]
     public async Task PathsThatAreNotAnAtlasInstall_AreRefusedOrLeftAlone()
     {
-        var source = MakeSource(withApp: false);
+        var source = MakeSource();
+        await InstallAsync(source, InstallPath);
+        File.Delete(Path.Combine(source, "Atlas PDF Reader.exe"));
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => InstallAsync(source, Path.Combine(_root, "Other")));
         await Assert.ThrowsAsync<FileNotFoundException>(() => InstallAsync(source, InstallPath));
+        Assert.True(File.Exists(Path.Combine(InstallPath, "Atlas PDF Reader.exe")));
 
         await InstallerService.UninstallAsync(source);
         Assert.True(File.Exists(Path.Combine(source, "resources", "app.asar")));

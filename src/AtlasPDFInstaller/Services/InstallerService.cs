@@ -36,6 +36,25 @@ public sealed class InstallerService : IInstallerService
         ValidateInstallPath(settings.InstallPath);
         StopAtlasProcesses(Process.GetCurrentProcess().MainModule?.FileName);
 
+        var sourceDir = !string.IsNullOrWhiteSpace(settings.SourceDir)
+            ? settings.SourceDir
+            : AppDomain.CurrentDomain.BaseDirectory;
+        sourceDir = NormalizeDirectoryPath(sourceDir);
+        ValidateSourcePath(sourceDir, settings.InstallPath);
+
+        var selfExe = Process.GetCurrentProcess().MainModule?.FileName ?? string.Empty;
+        var sourceMain = Path.Combine(sourceDir, AppExecutable);
+
+        if (!File.Exists(sourceMain))
+        {
+            throw new FileNotFoundException(
+                $"Applicatiebestanden niet gevonden. Zorg dat '{AppExecutable}' naast de installer staat, " +
+                "of gebruik het volledige installatiepakket.",
+                sourceMain);
+        }
+
+        RemoveLegacyInstallations(sourceDir, settings.InstallPath);
+
         // ---- Phase 1: clean previous install (5 %) ----
         if (Directory.Exists(settings.InstallPath))
         {
@@ -59,24 +78,6 @@ public sealed class InstallerService : IInstallerService
 
         // ---- Phase 2: copy all files (10 % – 70 %) ----
         progress.Report((10, "Bestanden kopiëren…"));
-
-        var sourceDir = !string.IsNullOrWhiteSpace(settings.SourceDir)
-            ? settings.SourceDir
-            : AppDomain.CurrentDomain.BaseDirectory;
-        sourceDir = NormalizeDirectoryPath(sourceDir);
-        ValidateSourcePath(sourceDir, settings.InstallPath);
-        RemoveLegacyInstallations(sourceDir, settings.InstallPath);
-
-        var selfExe = Process.GetCurrentProcess().MainModule?.FileName ?? string.Empty;
-        var sourceMain = Path.Combine(sourceDir, AppExecutable);
-
-        if (!File.Exists(sourceMain))
-        {
-            throw new FileNotFoundException(
-                $"Applicatiebestanden niet gevonden. Zorg dat '{AppExecutable}' naast de installer staat, " +
-                "of gebruik het volledige installatiepakket.",
-                sourceMain);
-        }
 
         if (string.Equals(
                 Path.GetFullPath(sourceDir).TrimEnd(Path.DirectorySeparatorChar),
