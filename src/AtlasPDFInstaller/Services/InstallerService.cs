@@ -373,8 +373,8 @@ public sealed class InstallerService : IInstallerService
 
     private static string GetStartMenuDirectory()
     {
-        var appData = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
-        return Path.Combine(appData, "Programs", AppName);
+        var startMenu = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
+        return Path.Combine(startMenu, "Programs", AppName);
     }
 
     private static string NormalizeDirectoryPath(string path)
