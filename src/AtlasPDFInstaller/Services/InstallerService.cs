@@ -63,7 +63,7 @@ public sealed class InstallerService : IInstallerService
             {
                 foreach (var file in Directory.GetFiles(settings.InstallPath, "*", SearchOption.AllDirectories))
                 {
-                    try { System.IO.File.SetAttributes(file, FileAttributes.Normal); System.IO.File.Delete(file); }
+                    try { File.SetAttributes(file, FileAttributes.Normal); File.Delete(file); }
                     catch { /* ignore locked files */ }
                 }
                 try { Directory.Delete(settings.InstallPath, true); }
@@ -293,7 +293,7 @@ public sealed class InstallerService : IInstallerService
 
             foreach (var file in Directory.GetFiles(path, "*", SearchOption.AllDirectories))
             {
-                try { System.IO.File.SetAttributes(file, FileAttributes.Normal); System.IO.File.Delete(file); }
+                try { File.SetAttributes(file, FileAttributes.Normal); File.Delete(file); }
                 catch { }
             }
 
@@ -313,7 +313,7 @@ public sealed class InstallerService : IInstallerService
         foreach (var file in Directory.GetFiles(installPath, "*", SearchOption.AllDirectories))
         {
             if (string.Equals(file, currentExe, StringComparison.OrdinalIgnoreCase)) continue;
-            try { System.IO.File.SetAttributes(file, FileAttributes.Normal); System.IO.File.Delete(file); }
+            try { File.SetAttributes(file, FileAttributes.Normal); File.Delete(file); }
             catch { }
         }
 
@@ -348,7 +348,7 @@ public sealed class InstallerService : IInstallerService
     {
         try
         {
-            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
+            if (File.Exists(path)) File.Delete(path);
         }
         catch { }
     }
